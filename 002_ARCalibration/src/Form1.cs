@@ -452,6 +452,8 @@ namespace ARCalibration
         {
             if ((e.KeyCode == Keys.Escape) && (m_we_are_in_cal_mode))
             {
+                m_we_are_in_cal_mode = false;
+                m_display_mode = DISPLAY_MODE.NORMAL;
                 m_thread_toggle_panel_pics_state.Invoke();
                 Application.DoEvents();
                 Communications.ExitCalibrationMode();
