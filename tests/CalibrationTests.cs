@@ -39,6 +39,7 @@ namespace Tests
             // Mono keeps user settings under these folders: this test's own, so runs do not leak.
             start.EnvironmentVariables["XDG_DATA_HOME"] = Environment.CurrentDirectory;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Environment.CurrentDirectory;
+            start.EnvironmentVariables["AR1100_USB_MODE"] = "Mouse";
             using (Process child = Process.Start(start))
             {
                 string output = child.StandardOutput.ReadToEnd();

@@ -31,7 +31,7 @@ namespace Tub
         }
 
         /// <summary>
-        /// Copies the first p_count bytes; the FIFO keeps them until it is cleared.
+        /// Copies the first count bytes; the FIFO keeps them until it is cleared.
         /// </summary>
         public static bool Retrieve_FIFO_Data(ref byte[] data, UInt32 count)
         {
