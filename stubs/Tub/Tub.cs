@@ -287,16 +287,12 @@ namespace Tub
         /// </summary>
         private static void broadcast_device_change(ushort p_old_product_id, ushort p_new_product_id)
         {
-            List<Form> forms = new List<Form>();
             foreach (Form form in Application.OpenForms)
-                forms.Add(form);
-            foreach (Form form in forms)
             {
-                Form target = form;
-                target.BeginInvoke(new MethodInvoker(delegate ()
+                form.BeginInvoke(new MethodInvoker(delegate ()
                 {
-                    send_device_change(target, DBT_DEVICEREMOVECOMPLETE, p_old_product_id);
-                    send_device_change(target, DBT_DEVICEARRIVAL, p_new_product_id);
+                    send_device_change(form, DBT_DEVICEREMOVECOMPLETE, p_old_product_id);
+                    send_device_change(form, DBT_DEVICEARRIVAL, p_new_product_id);
                 }));
             }
         }
