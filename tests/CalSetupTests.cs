@@ -39,14 +39,16 @@ namespace Tests
             Assert.True(Find<CheckBox>(form, "checkBox_Cal_Points").Checked);
         }
 
-        [Fact]
-        public void InsetOutOfRangeIsReportedAndDefaultKept()
+        [Theory]
+        [InlineData("30")]
+        [InlineData("abc")]
+        public void InsetOutOfRangeIsReportedAndDefaultKept(string p_inset)
         {
-            WritePreferences("Inset : 30", "NumWires : 4");
+            WritePreferences("Inset : " + p_inset, "NumWires : 4");
 
             AR1100_Cal_Setup.Form1 form = Start();
 
-            Assert.Equal("Error reading Inset value from preference file.\nValue of 30 out of range", Find<Label>(form, "label_Status").Text);
+            Assert.Equal("Error reading Inset value from preference file.\nValue of " + p_inset + " out of range", Find<Label>(form, "label_Status").Text);
             Assert.Equal(13, Find<NumericUpDown>(form, "numericUpDown_Inset").Value);
             Assert.True(Find<RadioButton>(form, "radioButton_4").Checked);
         }

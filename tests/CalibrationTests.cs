@@ -129,11 +129,12 @@ namespace Tests
         {
             InProgramFolder(() =>
             {
-                WritePreferences("Inset : 300", "UserSelectCalPoints : False");
+                WritePreferences("Inset : abc", "Inset : 50", "UserSelectCalPoints : False");
 
                 Form1 form = Start();
 
-                Assert.Contains("Error reading Inset value from preference file.\nValue of 300 out of range", Transcript(form));
+                Assert.Contains("Error reading Inset value from preference file.\nValue of abc out of range", Transcript(form));
+                Assert.Contains("Error reading Inset value from preference file.\nValue of 50 out of range", Transcript(form));
                 Assert.DoesNotContain("Preference file read correctly.", Transcript(form));
                 Assert.Contains("Cal Inset:               64", Transcript(form));
                 Assert.False(Find<GroupBox>(form, "groupBox_Cal_Points").Enabled);

@@ -40,68 +40,70 @@ namespace AR1100_Cal_Setup
             String line = "";
             try
             {
-                out_file = File.CreateText(m_file_name);
+                using (out_file = File.CreateText(m_file_name))
+                {
 
-                 line = string.Format("Inset : {0}", (int)numericUpDown_Inset.Value);
-                 out_file.WriteLine(line);
-                 // Four wires is written when neither the 5 nor the 8 button is checked.
-                 string tmp = "4";
-                 if (radioButton_8.Checked)
-                 {
-                     tmp = "8";
-                 }
-                 else if (radioButton_5.Checked)
-                 {
-                     tmp = "5";
-                 }
-                 line = string.Format("NumWires : {0}", tmp);
-                 out_file.WriteLine(line);
-                 // Mouse is written when no other mode is checked. HID sits outside the mode group
-                 // box, so it can be checked alongside a group member. Testing it before Starting
-                 // and Mouse decides which one is saved.
-                 tmp = "Mouse";
-                 if (radioButton_Digitizer.Checked)
-                 {
-                     tmp = "Digitizer";
-                 }
-                 else if (radioButton_HID.Checked)
-                 {
-                     tmp = "HID";
-                 }
-                 else if (radioButton_Starting.Checked)
-                 {
-                     tmp = "Starting";
-                 }
+                     line = string.Format("Inset : {0}", (int)numericUpDown_Inset.Value);
+                     out_file.WriteLine(line);
+                     // Four wires is written when neither the 5 nor the 8 button is checked.
+                     string tmp = "4";
+                     if (radioButton_8.Checked)
+                     {
+                         tmp = "8";
+                     }
+                     else if (radioButton_5.Checked)
+                     {
+                         tmp = "5";
+                     }
+                     line = string.Format("NumWires : {0}", tmp);
+                     out_file.WriteLine(line);
+                     // Mouse is written when no other mode is checked. HID sits outside the mode group
+                     // box, so it can be checked alongside a group member. Testing it before Starting
+                     // and Mouse decides which one is saved.
+                     tmp = "Mouse";
+                     if (radioButton_Digitizer.Checked)
+                     {
+                         tmp = "Digitizer";
+                     }
+                     else if (radioButton_HID.Checked)
+                     {
+                         tmp = "HID";
+                     }
+                     else if (radioButton_Starting.Checked)
+                     {
+                         tmp = "Starting";
+                     }
 
-                 line = string.Format("EndMode : {0}", tmp);
-                 out_file.WriteLine(line);
+                     line = string.Format("EndMode : {0}", tmp);
+                     out_file.WriteLine(line);
 
-                 tmp = "4";
-                 if (radioButton_points_25.Checked)
-                 {
-                     tmp = "25";
-                 }
-                 else if (radioButton_points_9.Checked)
-                 {
-                     tmp = "9";
-                 }
-                 else if (radioButton_Points_4_Interpreted.Checked)
-                 {
                      tmp = "4";
-                 }
-                 line = string.Format("NumCalPoints : {0}", tmp);
-                 out_file.WriteLine(line);
+                     if (radioButton_points_25.Checked)
+                     {
+                         tmp = "25";
+                     }
+                     else if (radioButton_points_9.Checked)
+                     {
+                         tmp = "9";
+                     }
+                     else if (radioButton_Points_4_Interpreted.Checked)
+                     {
+                         tmp = "4";
+                     }
+                     line = string.Format("NumCalPoints : {0}", tmp);
+                     out_file.WriteLine(line);
 
-                 tmp = "False";
-                 if (checkBox_Cal_Points.Checked)
-                 {
-                     tmp = "True";
-                 }
-                 line = string.Format("UserSelectCalPoints : {0}", tmp);
-                 out_file.WriteLine(line);
+                     tmp = "False";
+                     if (checkBox_Cal_Points.Checked)
+                     {
+                         tmp = "True";
+                     }
+                     line = string.Format("UserSelectCalPoints : {0}", tmp);
+                     out_file.WriteLine(line);
 
-                 out_file.Flush();
-                 out_file.Close();
+                     out_file.Flush();
+                     out_file.Close();
+                }
                  label_Status.Text = "Preference file successfully created.";
 
             }
@@ -125,114 +127,115 @@ namespace AR1100_Cal_Setup
                 String delString = ": ,\t";
                 char[] delimiters = delString.ToCharArray();
 
-                 StreamReader sr = File.OpenText(m_file_name);
-                String[] split_str;
-                bool error_flag = false;
-
-                while (sr.Peek() >= 0)
+                using (StreamReader sr = File.OpenText(m_file_name))
                 {
-                    string text_line = sr.ReadLine();
-                    if (text_line != "")
+                    String[] split_str;
+                    bool error_flag = false;
+
+                    while (sr.Peek() >= 0)
                     {
-                        // Empty entries between adjacent delimiters are dropped, so "Inset : 13"
-                        // yields ["Inset", "13"].
-                        split_str = text_line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
-                        if (split_str.Length > 1)
+                        string text_line = sr.ReadLine();
+                        if (text_line != "")
                         {
-                            int tmp;
-                            if (split_str[0] == "Inset")
+                            // Empty entries between adjacent delimiters are dropped, so "Inset : 13"
+                            // yields ["Inset", "13"].
+                            split_str = text_line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
+                            if (split_str.Length > 1)
                             {
-                                tmp = Convert.ToInt32(split_str[1]);
-                                // Same 1 to 24 range as the spin box, since assigning a Value
-                                // outside its Minimum and Maximum throws. An out-of-range value
-                                // leaves the default in place.
-                                if ((tmp > 0) && (tmp<25))
+                                int tmp;
+                                if (split_str[0] == "Inset")
                                 {
-                                    numericUpDown_Inset.Value = tmp;
+                                    // Same 1 to 24 range as the spin box, since assigning a Value
+                                    // outside its Minimum and Maximum throws. An out-of-range value,
+                                    // or one that is not a whole number, leaves the default in place.
+                                    if (int.TryParse(split_str[1], out tmp) && (tmp > 0) && (tmp<25))
+                                    {
+                                        numericUpDown_Inset.Value = tmp;
+                                    }
+                                    else
+                                    {
+                                        string msg = string.Format("Error reading Inset value from preference file.\nValue of {0} out of range", split_str[1]);
+                                        label_Status.Text = msg;
+                                        // Stops the closing success message from replacing this error
+                                        // text.
+                                        error_flag = true;
+                                    }
                                 }
-                                else
+                                else if (split_str[0] == "NumWires")
                                 {
-                                    string msg = string.Format("Error reading Inset value from preference file.\nValue of {0} out of range", tmp);
-                                    label_Status.Text = msg;
-                                    // Stops the closing success message from replacing this error
-                                    // text.
-                                    error_flag = true;
+                                    // Any value other than 8 or 5 selects four wires.
+                                    if (split_str[1] == "8")
+                                    {
+                                        radioButton_8.Checked = true;
+                                    }
+                                    else if (split_str[1] == "5")
+                                    {
+                                        radioButton_5.Checked = true;
+                                    }
+                                    else
+                                    {
+                                        radioButton_4.Checked = true;
+                                    }
                                 }
-                            }
-                            else if (split_str[0] == "NumWires")
-                            {
-                                // Any value other than 8 or 5 selects four wires.
-                                if (split_str[1] == "8")
+                                else if (split_str[0] == "EndMode")
                                 {
-                                    radioButton_8.Checked = true;
+                                    // Any value not matched below selects Mouse.
+                                    if (split_str[1] == "Digitizer")
+                                    {
+                                        radioButton_Digitizer.Checked = true;
+                                    }
+                                    else if (split_str[1] == "Starting")
+                                    {
+                                        radioButton_Starting.Checked = true;
+                                    }
+                                    else if (split_str[1] == "HID")
+                                    {
+                                        radioButton_HID.Checked = true;
+                                    }
+                                    else
+                                    {
+                                        radioButton_Mouse.Checked = true;
+                                    }
                                 }
-                                else if (split_str[1] == "5")
+                                else if (split_str[0] == "NumCalPoints")
                                 {
-                                    radioButton_5.Checked = true;
+                                    // Any value other than 25 or 9 selects the 4-point option.
+                                    if (split_str[1] == "25")
+                                    {
+                                        radioButton_points_25.Checked = true;
+                                    }
+                                    else if (split_str[1] == "9")
+                                    {
+                                        radioButton_points_9.Checked = true;
+                                    }
+                                    else if (split_str[1] == "4F")
+                                    {
+                                        radioButton_Points_4_Interpreted.Checked = true;
+                                    }
+                                    else
+                                    {
+                                        radioButton_Points_4_Interpreted.Checked = true;
+                                    }
                                 }
-                                else
+                                else if (split_str[0] == "UserSelectCalPoints")
                                 {
-                                    radioButton_4.Checked = true;
-                                }
-                            }
-                            else if (split_str[0] == "EndMode")
-                            {
-                                // Any value not matched below selects Mouse.
-                                if (split_str[1] == "Digitizer")
-                                {
-                                    radioButton_Digitizer.Checked = true;
-                                }
-                                else if (split_str[1] == "Starting")
-                                {
-                                    radioButton_Starting.Checked = true;
-                                }
-                                else if (split_str[1] == "HID")
-                                {
-                                    radioButton_HID.Checked = true;
-                                }
-                                else
-                                {
-                                    radioButton_Mouse.Checked = true;
-                                }
-                            }
-                            else if (split_str[0] == "NumCalPoints")
-                            {
-                                // Any value other than 25 or 9 selects the 4-point option.
-                                if (split_str[1] == "25")
-                                {
-                                    radioButton_points_25.Checked = true;
-                                }
-                                else if (split_str[1] == "9")
-                                {
-                                    radioButton_points_9.Checked = true;
-                                }
-                                else if (split_str[1] == "4F")
-                                {
-                                    radioButton_Points_4_Interpreted.Checked = true;
-                                }
-                                else
-                                {
-                                    radioButton_Points_4_Interpreted.Checked = true;
-                                }
-                            }
-                            else if (split_str[0] == "UserSelectCalPoints")
-                            {
-                                if (split_str[1] == "True")
-                                {
-                                    checkBox_Cal_Points.Checked = true;
-                                }
-                                else
-                                {
-                                    checkBox_Cal_Points.Checked = false;
+                                    if (split_str[1] == "True")
+                                    {
+                                        checkBox_Cal_Points.Checked = true;
+                                    }
+                                    else
+                                    {
+                                        checkBox_Cal_Points.Checked = false;
+                                    }
                                 }
                             }
                         }
                     }
-                }
-                sr.Close();
-                if (!error_flag)
-                {
-                    label_Status.Text = "Preference file read correctly.";
+                    sr.Close();
+                    if (!error_flag)
+                    {
+                        label_Status.Text = "Preference file read correctly.";
+                    }
                 }
             }
             else

@@ -221,7 +221,10 @@ namespace ARCalibration
                         break;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                display_error_string(String.Format("Error '{0}' in SendData", ex.Message));
+            }
             return status;
         }
 
@@ -327,7 +330,10 @@ namespace ARCalibration
                     display_status_string(System.Drawing.Color.Maroon, p_data_str);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                display_error_string(String.Format("Error '{0}' in ReadData", ex.Message));
+            }
             return status;
         }
 

@@ -280,14 +280,15 @@ namespace ARCalibration
                         {
                             if (split[0] == "Inset")
                             { 
-                                int cal_inset_from_pref_file = Convert.ToInt32(split[1]);
+                                int cal_inset_from_pref_file;
 
-                                // An out-of-range inset leaves CalInset at its previous value and
-                                // suppresses the "read correctly" message; reading continues with
-                                // the next line.
-                                if ((cal_inset_from_pref_file < 0) || (cal_inset_from_pref_file > 255))
+                                // An out-of-range inset, or one that is not a whole number, leaves
+                                // CalInset at its previous value and suppresses the "read
+                                // correctly" message; reading continues with the next line. Above
+                                // 49 the scaled register value would pass the 255 a byte holds.
+                                if (!int.TryParse(split[1], out cal_inset_from_pref_file) || (cal_inset_from_pref_file < 0) || (cal_inset_from_pref_file > 49))
                                 { 
-                                    string error_str = string.Format("Error reading Inset value from preference file.\nValue of {0} out of range", cal_inset_from_pref_file);
+                                    string error_str = string.Format("Error reading Inset value from preference file.\nValue of {0} out of range", split[1]);
                                     
                                     Communications.display_error_string(error_str);
                                     error_return = true;
@@ -1516,6 +1517,7 @@ namespace ARCalibration
 
             g.DrawString(test_string, drawFont, Brushes.Azure, drawRect, drawFormat);
             drawFont.Dispose();
+            drawFormat.Dispose();
 
             if (m_display_mode == DISPLAY_MODE.CAL)
             {
@@ -1962,7 +1964,7 @@ namespace ARCalibration
                 }
 
             }
-
+            my_pen.Dispose();
         }
 
 
