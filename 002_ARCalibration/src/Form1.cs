@@ -284,9 +284,10 @@ namespace ARCalibration
 
                                 // An out-of-range inset, or one that is not a whole number, leaves
                                 // CalInset at its previous value and suppresses the "read
-                                // correctly" message; reading continues with the next line. Above
-                                // 49 the scaled register value would pass the 255 a byte holds.
-                                if (!int.TryParse(split[1], out cal_inset_from_pref_file) || (cal_inset_from_pref_file < 0) || (cal_inset_from_pref_file > 49))
+                                // correctly" message; reading continues with the next line. An inset
+                                // whose register value would not fit in a byte (above 49) is out
+                                // of range too.
+                                if (!int.TryParse(split[1], out cal_inset_from_pref_file) || (cal_inset_from_pref_file < 0) || (convert_pref_file_inset_to_reg_value(cal_inset_from_pref_file) > 255))
                                 { 
                                     string error_str = string.Format("Error reading Inset value from preference file.\nValue of {0} out of range", split[1]);
                                     
