@@ -765,9 +765,8 @@ namespace ARCalibration
                 else if (p_num_cal_points == 25)
                     data[3] = 0x03; // 25 pts mode.
 
-                // Register 21 is the one name_of_register calls Debug. WriteRegister toggles touch
-                // itself, so this runs before the enable below.
-                WriteRegister(21, 0); // Force Register 0x15 to 0 to help launch the cal mode properly.
+                // WriteRegister toggles touch itself, so this runs before the enable below.
+                WriteRegister(Form1.DEBUG_ADDR, 0); // Force Register 0x15 to 0 to help launch the cal mode properly.
             }
 
             Form1.m_listen_for_event_driven_data = false; // Don't let Form1 look for asynchronous data.
@@ -809,11 +808,11 @@ namespace ARCalibration
         } // EnterCalibrationMode()
 
         /// <summary>
-        /// Register 14 is CalibrationInset. WriteRegister applies the offset and toggles touch.
+        /// WriteRegister applies the offset and toggles touch.
         /// </summary>
         public static bool WriteCalibrationInsetValue(byte p_value)
         {
-            if (WriteRegister(14, p_value))
+            if (WriteRegister(Form1.CALIBRATIONINSET_ADDR, p_value))
             {
                 return true;
             }
@@ -858,7 +857,7 @@ namespace ARCalibration
                 data[1] = 0x04; // 4 bytes of data following this one.  
                 data[2] = REG_READ_REQ; // Read Register cmd.
                 data[3] = 0; // Reserved
-                data[4] = (byte)(m_RAMOffset + 0x0D); // TouchOptions register address to read.
+                data[4] = (byte)(m_RAMOffset + Form1.TOUCHOPTIONS_ADDR); // TouchOptions register address to read.
                 data[5] = 1; // Number of bytes to read.
                 if (SendData(6, ref data, ref return_string))
                 {
@@ -874,7 +873,7 @@ namespace ARCalibration
                                 temp = (byte)(temp & 0xFD); // Clear bit 1.
                             // The NoEnableDisable variant keeps touch off between the read and the
                             // write. Touch is re-enabled once at the end.
-                            if (WriteRegisterNoEnableDisable(0x0D, temp)) // TouchOptions
+                            if (WriteRegisterNoEnableDisable(Form1.TOUCHOPTIONS_ADDR, temp))
                             {
                                 status = true;
                             }
@@ -1113,102 +1112,102 @@ namespace ARCalibration
             string return_string = "";
             switch (p_address)
             {
-                case (0x06):
+                case Form1.ACCURACYFILTERFAST_ADDR:
                     {
                         return_string = "AccuracyFilterFast";
                         break;
                     }
-                case (0x07):
+                case Form1.ACCURACYFILTERSLOW_ADDR:
                     {
                         return_string = "AccuracyFilterSlow";
                         break;
                     }
-                case (0x0E):
+                case Form1.CALIBRATIONINSET_ADDR:
                     {
                         return_string = "CalibrationInset";
                         break;
                     }
-                case (0x0F):
+                case Form1.PENSTATEREPORTDELAY_ADDR:
                     {
                         return_string = "PenStateReportDelay";
                         break;
                     }
-                case (0x0B):
+                case Form1.PENUPDELAY_ADDR:
                     {
                         return_string = "PenUpDelay";
                         break;
                     }
-                case (0x04):
+                case Form1.SAMPLINGFAST_ADDR:
                     {
                         return_string = "SamplingFast";
                         break;
                     }
-                case (0x05):
+                case Form1.SAMPLINGSLOW_ADDR:
                     {
                         return_string = "SamplingSlow";
                         break;
                     }
-                case (0x03):
+                case Form1.SENSIVITIYFILTER_ADDR:
                     {
                         return_string = "SensitivityFilter";
                         break;
                     }
-                case (0x0A):
+                case Form1.SLEEPDELAY_ADDR:
                     {
                         return_string = "SleepDelay";
                         break;
                     }
-                case (0x08):
+                case Form1.SPEEDTHRESHOLD_ADDR:
                     {
                         return_string = "SpeedThreshold";
                         break;
                     }
-                case (0x0C):
+                case Form1.TOUCHMODE_ADDR:
                     {
                         return_string = "TouchMode";
                         break;
                     }
-                case (0x0D):
+                case Form1.TOUCHOPTIONS_ADDR:
                     {
                         return_string = "TouchOptions";
                         break;
                     }
-                case (0x11):
+                case Form1.TOUCHREPORTDELAY_ADDR:
                     {
                         return_string = "TouchReportDelay";
                         break;
                     }
-                case (0x02):
+                case Form1.TOUCHTHRESHOLD_ADDR:
                     {
                         return_string = "TouchThreshold";
                         break;
                     }
-                case (0x01):
+                case Form1.QUICKCHARGERISETIME_ADDR:
                     {
                         return_string = "QuickChargeRiseTime";
                         break;
                     }
-                case (0x13):
+                case Form1.RISETIME_CORRECTION_ADDR:
                     {
                         return_string = "RiseTimeModify";
                         break;
                     }
-                case (0x12):
+                case Form1.RISETIME_DEFAULT_ADDR:
                     {
                         return_string = "RiseTimeDefault";
                         break;
                     }
-                case (0x09):
+                case Form1.DITHER_ADDR:
                     {
                         return_string = "Dither";
                         break;
                     }
-                case (0x14):
+                case Form1.STATUS_ADDR:
                     {
                         return_string = "Status";
                         break;
                     }
-                case (0x15):
+                case Form1.DEBUG_ADDR:
                     {
                         return_string = "Debug";
                         break;

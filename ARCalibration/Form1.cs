@@ -51,7 +51,7 @@ namespace ARCalibration
         public const byte DEBUG_ADDR = 0x15;
 
         /// <summary>
-        /// 0x19 is 25, the same value m_calibration_inset_value starts with.
+        /// 0x19 is 25, the value m_calibration_inset_value starts with.
         /// </summary>
         public const byte DEFAULT_CALIBRATION_INSET_VALUE = 0x19;
 
@@ -74,7 +74,7 @@ namespace ARCalibration
         /// Starts at 25 and is replaced by the register readback in start_calibration before any
         /// calibration target is drawn.
         /// </summary>
-        public byte m_calibration_inset_value = 0x19;
+        public byte m_calibration_inset_value = DEFAULT_CALIBRATION_INSET_VALUE;
 
         private static AutoResetEvent m_OK_to_continue = new AutoResetEvent(false);
         private static object priv_RichTextBox_lock_1 = new object();
@@ -1481,7 +1481,7 @@ namespace ARCalibration
             // puts the targets 10 percent in, which is 192 pixels on a 1920-pixel screen.
             if((Communications.m_CommMode == Communications.COMM_MODE.I2C) ||
                 (Communications.m_CommMode == Communications.COMM_MODE.SPI) ||
-                (Communications.m_CommMode == 0))
+                (Communications.m_CommMode == Communications.COMM_MODE.USART))
             {
                 // Full calibration
                 x_with_disp = (int)(((double)(m_calibration_inset_value) / 2.0) * m_screen_width * 0.01);

@@ -17,8 +17,6 @@ namespace Tests
     /// </summary>
     public class CalibrationTests : FormTestBase
     {
-        private const ushort VENDORID = 0x04D8;
-
         /// <summary>
         /// The program looks for Tub.dll and its own version in the folder it was started from,
         /// which under dotnet test is the test host's. So each test runs again in a child process
@@ -181,7 +179,7 @@ namespace Tests
                     "Calibration completed.");
                 Assert.DoesNotContain("Calibration touch 5 received.", Transcript(form));
                 Assert.False(Find<Panel>(form, "panel_Pics").Visible);
-                Assert.True(Tub.Device.Check_For_USB_Device(VENDORID, 0x0C02));
+                Assert.True(Tub.Device.Check_For_USB_Device(Form1.OUR_USB_VENDORID, 0x0C02));
             });
         }
 
@@ -198,7 +196,7 @@ namespace Tests
                 AssertInOrder(Transcript(form), "Calibration touch 9 received.", "Cal values written to EEPROM",
                     "Ar1100 returned to Digitizer mode.", "Calibration completed.");
                 Assert.DoesNotContain("Calibration touch 10 received.", Transcript(form));
-                Assert.True(Tub.Device.Check_For_USB_Device(VENDORID, 0x0C03));
+                Assert.True(Tub.Device.Check_For_USB_Device(Form1.OUR_USB_VENDORID, 0x0C03));
             });
         }
 
