@@ -36,15 +36,12 @@ namespace AR1100_Cal_Setup
         /// </summary>
         private void button_Save_Click(object sender, EventArgs e)
         {
-            StreamWriter out_file;
-            String line = "";
             try
             {
-                using (out_file = File.CreateText(m_file_name))
+                using (StreamWriter out_file = File.CreateText(m_file_name))
                 {
 
-                     line = string.Format("Inset : {0}", (int)numericUpDown_Inset.Value);
-                     out_file.WriteLine(line);
+                     out_file.WriteLine("Inset : {0}", (int)numericUpDown_Inset.Value);
                      // Four wires is written when neither the 5 nor the 8 button is checked.
                      string tmp = "4";
                      if (radioButton_8.Checked)
@@ -55,8 +52,7 @@ namespace AR1100_Cal_Setup
                      {
                          tmp = "5";
                      }
-                     line = string.Format("NumWires : {0}", tmp);
-                     out_file.WriteLine(line);
+                     out_file.WriteLine("NumWires : {0}", tmp);
                      // Mouse is written when no other mode is checked. HID sits outside the mode group
                      // box, so it can be checked alongside a group member. Testing it before Starting
                      // and Mouse decides which one is saved.
@@ -74,8 +70,7 @@ namespace AR1100_Cal_Setup
                          tmp = "Starting";
                      }
 
-                     line = string.Format("EndMode : {0}", tmp);
-                     out_file.WriteLine(line);
+                     out_file.WriteLine("EndMode : {0}", tmp);
 
                      tmp = "4";
                      if (radioButton_points_25.Checked)
@@ -90,16 +85,14 @@ namespace AR1100_Cal_Setup
                      {
                          tmp = "4";
                      }
-                     line = string.Format("NumCalPoints : {0}", tmp);
-                     out_file.WriteLine(line);
+                     out_file.WriteLine("NumCalPoints : {0}", tmp);
 
                      tmp = "False";
                      if (checkBox_Cal_Points.Checked)
                      {
                          tmp = "True";
                      }
-                     line = string.Format("UserSelectCalPoints : {0}", tmp);
-                     out_file.WriteLine(line);
+                     out_file.WriteLine("UserSelectCalPoints : {0}", tmp);
 
                      out_file.Flush();
                      out_file.Close();

@@ -193,7 +193,7 @@ namespace ARCalibration
                             p_str = p_str + byte_str;
                         }
                         Form1.ClearCommPortDataArray(true);
-                        Form1.m_serialPort.Write(p_data, 0, (int)p_byte_count);
+                        Form1.m_serialPort.Write(p_data, 0, p_byte_count);
                         status = true;
                         break;
                     case COMM_MODE.USB:
@@ -252,7 +252,7 @@ namespace ARCalibration
                         if (byte_count != 0)
                         {
                             p_data_str = "";
-                            Form1.m_serialPort.Read(p_data, 0, (int)p_byte_count);
+                            Form1.m_serialPort.Read(p_data, 0, p_byte_count);
 
                             string byte_str = "";
                             for (int i = 0; i < p_byte_count; i++)
@@ -621,8 +621,7 @@ namespace ARCalibration
                 return false;
             }
 
-            string sending_string = String.Format("WriteEEPROM cmd sent.");
-            display_status_string(System.Drawing.Color.Blue, sending_string);
+            display_status_string(System.Drawing.Color.Blue, "WriteEEPROM cmd sent.");
             data[0] = m_SYNC;
             // Four header bytes plus the data; for example, 3 data bytes give a length of 7 and a
             // packet of 6 + 3 = 9 bytes.
@@ -786,8 +785,7 @@ namespace ARCalibration
                     {
                         status = true;
                         m_we_are_in_cal_mode = true;
-                        string return_str = String.Format("Calibration Mode Successfully Entered.");
-                        display_status_string(System.Drawing.Color.Blue, return_str);
+                        display_status_string(System.Drawing.Color.Blue, "Calibration Mode Successfully Entered.");
                     }
                     else
                     {
@@ -1234,7 +1232,6 @@ namespace ARCalibration
                     fvi = FileVersionInfo.GetVersionInfo(location);
                     p_fversioninfo = fvi;
                     p_version = fvi.FileVersion;
-                    fvi = null;
                 }
             }
             catch
@@ -1261,7 +1258,6 @@ namespace ARCalibration
                     status = true;
                     fvi = FileVersionInfo.GetVersionInfo(location);
                     p_version = fvi.FileVersion;
-                    fvi = null;
                 }
             }
             catch

@@ -247,9 +247,7 @@ namespace ARCalibration
         /// </summary>
         private int convert_pref_file_inset_to_reg_value(int p_pref_file_inset)
         {
-            int temp_percentage = (int)( ((double)p_pref_file_inset * 2.0) * 2.56);
-
-            return temp_percentage;
+            return (int)(p_pref_file_inset * 2.0 * 2.56);
         }
 
         /// <summary>
@@ -411,7 +409,7 @@ namespace ARCalibration
             temp_string = string.Format("Num Wires:               {0}", Properties.Settings.Default.NumWires);
             Communications.display_status_string(Color.Blue, temp_string);
             
-            temp_string = string.Format("Ending Mode:             {0}", m_ending_usb_mode.ToString());
+            temp_string = string.Format("Ending Mode:             {0}", m_ending_usb_mode);
             Communications.display_status_string(Color.Blue, temp_string);
             
             string cal_point_string = "False";
@@ -547,7 +545,7 @@ namespace ARCalibration
                 // and 2.0 pass. Only the major and minor parts are compared.
                 if (TubDLLInfo.FileMajorPart < MIN_TUB_DLL_MAJOR_VER)
                 {
-                    temp_string = string.Format("Warning: TUB DLL version {0} is less than minimum required version of {1}.{2}.0.0", DLLVersion, MIN_TUB_DLL_MAJOR_VER.ToString(), MIN_TUB_DLL_MINOR_VER.ToString());
+                    temp_string = string.Format("Warning: TUB DLL version {0} is less than minimum required version of {1}.{2}.0.0", DLLVersion, MIN_TUB_DLL_MAJOR_VER, MIN_TUB_DLL_MINOR_VER);
                     temp_string += "\n\nPlease get the latest DLL (Tub.dll) from the Microchip Touch Screen Controller Group and copy it into the Microchip AR1100 working directory.\n\nAll operations aborted.";
 
                     Communications.display_error_string(temp_string);
@@ -555,7 +553,7 @@ namespace ARCalibration
                 }
                 else if ((TubDLLInfo.FileMajorPart == MIN_TUB_DLL_MAJOR_VER) && (TubDLLInfo.FileMinorPart < MIN_TUB_DLL_MINOR_VER))
                 {
-                    temp_string = string.Format("Warning: TUB DLL version {0} is less than minimum required version of {1}.{2}.0.0", DLLVersion, MIN_TUB_DLL_MAJOR_VER.ToString(), MIN_TUB_DLL_MINOR_VER.ToString());
+                    temp_string = string.Format("Warning: TUB DLL version {0} is less than minimum required version of {1}.{2}.0.0", DLLVersion, MIN_TUB_DLL_MAJOR_VER, MIN_TUB_DLL_MINOR_VER);
                     temp_string += "\n\nPlease get the latest DLL (Tub.dll) from the Microchip Touch Screen Controller Group and copy it into the Microchip AR1100 working directory.\n\nAll operations aborted.";
 
                     Communications.display_error_string(temp_string);
@@ -570,21 +568,21 @@ namespace ARCalibration
 
             // Product IDs are tried in the order HID, Digitizer, Mouse, and the first that
             // initializes sets m_usb_mode. If none answers, m_usb_mode keeps its previous value.
-            if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, (ushort)0x0C01, ref version))   // HID product ID
+            if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, 0x0C01, ref version))   // HID product ID
             {
                 m_USB1100_attached = true;  // This boolean tracks actual enumeration status...so when first launching the GUI
                 m_ar1100_attached = true;   // until we enumerate, the responding AR output text won't display yet.
                 m_usb_mode = USB_MODE.HID;
                 Communications.display_status_string(Color.Blue, "Found AR1100 in HID mode.");
             }
-            else if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, (ushort)0x0C03, ref version))   // Digitizer product ID
+            else if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, 0x0C03, ref version))   // Digitizer product ID
             {
                 m_USB1100_attached = true;  // This boolean tracks actual enumeration status...so when first launching the GUI
                 m_ar1100_attached = true;   // until we enumerate, the responding AR output text won't display yet.
                 m_usb_mode = USB_MODE.DIGITIZER;
                 Communications.display_status_string(Color.Blue, "Found AR1100 in Digitizer mode.");
             }
-            else if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, (ushort)0x0C02, ref version))   // Mouse product ID
+            else if (Tub.Device.Initialize_TUB(OUR_USB_VENDORID, 0x0C02, ref version))   // Mouse product ID
             {
                 m_USB1100_attached = true;
                 m_ar1100_attached = true;
@@ -633,14 +631,12 @@ namespace ARCalibration
                 {
                     m_USB1100_attached = false;
                     m_ar1100_attached = false;
-                    temp_str = string.Format("USB AR1100 could not be found.\n\nPlease check your connections.");
-                    Communications.display_error_string(temp_str);
+                    Communications.display_error_string("USB AR1100 could not be found.\n\nPlease check your connections.");
                 }
             }
             else
             {
-                string temp_str = string.Format("Error initializing AR1100.\n\nPlease check your connections.");
-                Communications.display_error_string(temp_str);
+                Communications.display_error_string("Error initializing AR1100.\n\nPlease check your connections.");
 
             }
         }
@@ -689,7 +685,7 @@ namespace ARCalibration
                         if ((m_serialPort != null) && (m_serialPort.IsOpen))
                         {
                             m_serialPort.DataReceived += new SerialDataReceivedEventHandler(Handle_Serial_Event_Data);
-                            temp_str = string.Format("Serial Comm port {0} correctly operating at {1} baud . . . Looking for AR1100 . . .", namee, baud_rate.ToString());
+                            temp_str = string.Format("Serial Comm port {0} correctly operating at {1} baud . . . Looking for AR1100 . . .", namee, baud_rate);
                             Communications.display_status_string(Color.Blue, temp_str);
 
                             if (check_if_ar1000_attached())
@@ -725,7 +721,7 @@ namespace ARCalibration
 
                         else
                         {
-                            temp_str = string.Format("Error opening com port {0} at {1} baud.", namee, baud_rate.ToString());
+                            temp_str = string.Format("Error opening com port {0} at {1} baud.", namee, baud_rate);
                             Communications.display_error_string(temp_str);
 
                         }
@@ -734,8 +730,7 @@ namespace ARCalibration
             }
             catch
             {
-                string temp_str = string.Format("Error opening com port.");
-                Communications.display_error_string(temp_str);
+                Communications.display_error_string("Error opening com port.");
             }
         }
 
@@ -1484,16 +1479,16 @@ namespace ARCalibration
                 (Communications.m_CommMode == Communications.COMM_MODE.USART))
             {
                 // Full calibration
-                x_with_disp = (int)(((double)(m_calibration_inset_value) / 2.0) * m_screen_width * 0.01);
-                y_with_disp = (int)(((double)(m_calibration_inset_value) / 2.0) * m_screen_height * 0.01);
+                x_with_disp = (int)((m_calibration_inset_value / 2.0) * m_screen_width * 0.01);
+                y_with_disp = (int)((m_calibration_inset_value / 2.0) * m_screen_height * 0.01);
             }
             else
             {
                 // This reverses the scaling done in convert_pref_file_inset_to_reg_value. Register
                 // value 128 / 2.0 / 2.56 = 25, so on a 1920-pixel-wide screen the targets sit 25 *
                 // 1920 * 0.01 = 480 pixels in from each edge.
-                x_with_disp = (int)(((double)(m_calibration_inset_value) / 2.0 / 2.56) * m_screen_width * 0.01);
-                y_with_disp = (int)(((double)(m_calibration_inset_value) / 2.0 / 2.56) * m_screen_height * 0.01);
+                x_with_disp = (int)((m_calibration_inset_value / 2.0 / 2.56) * m_screen_width * 0.01);
+                y_with_disp = (int)((m_calibration_inset_value / 2.0 / 2.56) * m_screen_height * 0.01);
             }
 
             int line_length = 20;
@@ -1502,8 +1497,8 @@ namespace ARCalibration
             {
                 // Test mode moves the targets further in: 1.5 times horizontally and 1.6 times
                 // vertically.
-                x_with_disp = (int)((double)x_with_disp * 1.5);
-                y_with_disp = (int)((double)y_with_disp * 1.6);
+                x_with_disp = (int)(x_with_disp * 1.5);
+                y_with_disp = (int)(y_with_disp * 1.6);
             }
 
             string test_string = "Press 'Esc' to exit calibration mode";
@@ -2150,7 +2145,7 @@ namespace ARCalibration
                             // Only a HID product-ID arrival arms the timer. start_up_comms
                             // switches the controller to HID first, so that is the enumeration it
                             // waits for.
-                            if (Tub.Device.Check_For_USB_Device(OUR_USB_VENDORID, (ushort)0x0C01))   // HID product ID
+                            if (Tub.Device.Check_For_USB_Device(OUR_USB_VENDORID, 0x0C01))   // HID product ID
                             {
                                 // A device can raise several arrival messages, and this flag keeps
                                 // the timer from being restarted on each one.
@@ -2239,7 +2234,7 @@ namespace ARCalibration
                     // dbch_size is the byte length of the whole broadcast, and the name is UTF-16
                     // at two bytes per character. A dbch_size of 131 gives (131 - 31) / 2 = 50
                     // characters, and integer division drops an odd leftover byte.
-                    Int32 strSize = Convert.ToInt32((devBroadcastHeader.dbch_size - 31) / 2);
+                    Int32 strSize = (devBroadcastHeader.dbch_size - 31) / 2;
 
                     // Allocate memory to hold the device path.
                     devBroadcastDeviceInterface.dbcc_name = new char[strSize + 1];
@@ -2265,7 +2260,7 @@ namespace ARCalibration
                     }
                     else
                     {
-                        string AR1100ProductIDString = string.Format("{0:X04}", (ushort)0x0C01);   // HID product ID
+                        string AR1100ProductIDString = string.Format("{0:X04}", 0x0C01);   // HID product ID
                         deviceNameString = deviceNameString.ToUpper();
 
                         if (deviceNameString.Contains(ourVendorIDString) && (deviceNameString.Contains(AR1100ProductIDString)))
@@ -2275,7 +2270,7 @@ namespace ARCalibration
                         }
                         else
                         {
-                            AR1100ProductIDString = string.Format("{0:X04}", (ushort)0x0C03);   // Digitizer product ID
+                            AR1100ProductIDString = string.Format("{0:X04}", 0x0C03);   // Digitizer product ID
                             deviceNameString = deviceNameString.ToUpper();
 
                             if (deviceNameString.Contains(ourVendorIDString) && (deviceNameString.Contains(AR1100ProductIDString)))
@@ -2285,7 +2280,7 @@ namespace ARCalibration
                             }
                             else
                             {
-                                AR1100ProductIDString = string.Format("{0:X04}", (ushort)0x0C02);   // Mouse product ID
+                                AR1100ProductIDString = string.Format("{0:X04}", 0x0C02);   // Mouse product ID
                                 deviceNameString = deviceNameString.ToUpper();
 
                                 if (deviceNameString.Contains(ourVendorIDString) && (deviceNameString.Contains(AR1100ProductIDString)))
