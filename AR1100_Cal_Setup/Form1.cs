@@ -43,56 +43,56 @@ namespace AR1100_Cal_Setup
 
                      out_file.WriteLine("Inset : {0}", (int)numericUpDown_Inset.Value);
                      // Four wires is written when neither the 5 nor the 8 button is checked.
-                     string tmp = "4";
+                     string value = "4";
                      if (radioButton_8.Checked)
                      {
-                         tmp = "8";
+                         value = "8";
                      }
                      else if (radioButton_5.Checked)
                      {
-                         tmp = "5";
+                         value = "5";
                      }
-                     out_file.WriteLine("NumWires : {0}", tmp);
+                     out_file.WriteLine("NumWires : {0}", value);
                      // Mouse is written when no other mode is checked. HID sits outside the mode group
                      // box, so it can be checked alongside a group member. Testing it before Starting
                      // and Mouse decides which one is saved.
-                     tmp = "Mouse";
+                     value = "Mouse";
                      if (radioButton_Digitizer.Checked)
                      {
-                         tmp = "Digitizer";
+                         value = "Digitizer";
                      }
                      else if (radioButton_HID.Checked)
                      {
-                         tmp = "HID";
+                         value = "HID";
                      }
                      else if (radioButton_Starting.Checked)
                      {
-                         tmp = "Starting";
+                         value = "Starting";
                      }
 
-                     out_file.WriteLine("EndMode : {0}", tmp);
+                     out_file.WriteLine("EndMode : {0}", value);
 
-                     tmp = "4";
+                     value = "4";
                      if (radioButton_points_25.Checked)
                      {
-                         tmp = "25";
+                         value = "25";
                      }
                      else if (radioButton_points_9.Checked)
                      {
-                         tmp = "9";
+                         value = "9";
                      }
                      else if (radioButton_Points_4_Interpreted.Checked)
                      {
-                         tmp = "4";
+                         value = "4";
                      }
-                     out_file.WriteLine("NumCalPoints : {0}", tmp);
+                     out_file.WriteLine("NumCalPoints : {0}", value);
 
-                     tmp = "False";
+                     value = "False";
                      if (checkBox_Cal_Points.Checked)
                      {
-                         tmp = "True";
+                         value = "True";
                      }
-                     out_file.WriteLine("UserSelectCalPoints : {0}", tmp);
+                     out_file.WriteLine("UserSelectCalPoints : {0}", value);
 
                      out_file.Flush();
                      out_file.Close();
@@ -135,15 +135,15 @@ namespace AR1100_Cal_Setup
                             split_str = text_line.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
                             if (split_str.Length > 1)
                             {
-                                int tmp;
+                                int inset;
                                 if (split_str[0] == "Inset")
                                 {
                                     // Same 1 to 24 range as the spin box, since assigning a Value
                                     // outside its Minimum and Maximum throws. An out-of-range value,
                                     // or one that is not a whole number, leaves the default in place.
-                                    if (int.TryParse(split_str[1], out tmp) && (tmp > 0) && (tmp<25))
+                                    if (int.TryParse(split_str[1], out inset) && (inset > 0) && (inset<25))
                                     {
-                                        numericUpDown_Inset.Value = tmp;
+                                        numericUpDown_Inset.Value = inset;
                                     }
                                     else
                                     {

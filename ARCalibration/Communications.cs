@@ -864,14 +864,14 @@ namespace ARCalibration
                     {
                         if (byte_array[0] == m_SYNC && byte_array[2] == m_SUCCESS && byte_array[3] == REG_READ_REQ)
                         {
-                            byte temp = byte_array[4];
+                            byte touch_options = byte_array[4];
                             if (p_num_wires == 8)
-                                temp = (byte)(temp | 0x02); // Set bit 1.
+                                touch_options = (byte)(touch_options | 0x02); // Set bit 1.
                             else
-                                temp = (byte)(temp & 0xFD); // Clear bit 1.
+                                touch_options = (byte)(touch_options & 0xFD); // Clear bit 1.
                             // The NoEnableDisable variant keeps touch off between the read and the
                             // write. Touch is re-enabled once at the end.
-                            if (WriteRegisterNoEnableDisable(Form1.TOUCHOPTIONS_ADDR, temp))
+                            if (WriteRegisterNoEnableDisable(Form1.TOUCHOPTIONS_ADDR, touch_options))
                             {
                                 status = true;
                             }
@@ -1145,7 +1145,7 @@ namespace ARCalibration
                         return_string = "SamplingSlow";
                         break;
                     }
-                case Form1.SENSIVITIYFILTER_ADDR:
+                case Form1.SENSITIVITYFILTER_ADDR:
                     {
                         return_string = "SensitivityFilter";
                         break;
@@ -1239,7 +1239,7 @@ namespace ARCalibration
                 display_error_string("Error trying to read Tub.dll information.");
             }
             return status;
-        } // end GetTUBDllInfo
+        } // end get_TUBDll_info
 
         /// <summary>
         /// Reads the version of a file named ARCalibration.exe in the startup folder, not of the

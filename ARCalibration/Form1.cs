@@ -31,7 +31,7 @@ namespace ARCalibration
         public const byte CAPTHRESHOLD_ADDR = 0x00;
         public const byte QUICKCHARGERISETIME_ADDR = 0x01;
         public const byte TOUCHTHRESHOLD_ADDR = 0x02;
-        public const byte SENSIVITIYFILTER_ADDR = 0x03;
+        public const byte SENSITIVITYFILTER_ADDR = 0x03;
         public const byte SAMPLINGFAST_ADDR = 0x04;
         public const byte SAMPLINGSLOW_ADDR = 0x05;
         public const byte ACCURACYFILTERFAST_ADDR = 0x06;
@@ -77,7 +77,7 @@ namespace ARCalibration
         public byte m_calibration_inset_value = DEFAULT_CALIBRATION_INSET_VALUE;
 
         private static AutoResetEvent m_OK_to_continue = new AutoResetEvent(false);
-        private static object priv_RichTextBox_lock_1 = new object();
+        private static object m_RichTextBox_lock = new object();
 
         public static int m_num_calibration_touches = 0;
         private volatile bool m_need_to_scroll_to_bottom_next_time = false;
@@ -95,7 +95,7 @@ namespace ARCalibration
         public static SerialPort m_serialPort;
 
         private int m_line_number = 1;
-        private RichTextBox m_RT_middle_B_Temp = new System.Windows.Forms.RichTextBox();
+        private RichTextBox m_RTB_Middle_Temp = new System.Windows.Forms.RichTextBox();
         private RichTextBox m_RTB_Temp = new RichTextBox();
 
         //  Internal definitions
@@ -167,7 +167,7 @@ namespace ARCalibration
             InitializeComponent();
             // KeyPreview is set in the designer, so this KeyUp handler sees Esc even while a child
             // control has focus.
-            this.KeyUp += new System.Windows.Forms.KeyEventHandler(OnKeyPress);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(Form1_KeyUp);
         }
 
         private void Form1_Load(object sender, EventArgs e)
@@ -448,7 +448,7 @@ namespace ARCalibration
         /// calibration mode before the USB mode is restored. In test mode, delegate BeginInvoke
         /// queues the toggle on a thread-pool thread, which posts it back to the UI thread.
         /// </summary>
-        public void OnKeyPress(object sender, KeyEventArgs e)
+        public void Form1_KeyUp(object sender, KeyEventArgs e)
         {
             if ((e.KeyCode == Keys.Escape) && (m_we_are_in_cal_mode))
             {
@@ -661,13 +661,13 @@ namespace ARCalibration
                     Communications.display_status_string(Color.Blue, "Looping through existing Comm ports looking for AR1100 . . .\n");
 
 
-                    string[] Names = SerialPort.GetPortNames();
+                    string[] port_names = SerialPort.GetPortNames();
 
                     // Ports are tried in the order GetPortNames returns them. Before the next port
                     // is opened, the previous one is closed and its handler detached, so only one
                     // port holds the DataReceived handler. The loop stops at the first port where
                     // GetRamOffset succeeds, even if the firmware read then fails.
-                    foreach (string namee in Names)
+                    foreach (string port_name in port_names)
                     {
                         if (m_serialPort != null)
                         {
@@ -675,7 +675,7 @@ namespace ARCalibration
                             m_serialPort.DataReceived -= Handle_Serial_Event_Data;
                         }
 
-                        m_serialPort = new SerialPort(namee, baud_rate, Parity.None, 8, StopBits.One);
+                        m_serialPort = new SerialPort(port_name, baud_rate, Parity.None, 8, StopBits.One);
 
                         if (!m_serialPort.IsOpen)
                         {
@@ -685,10 +685,10 @@ namespace ARCalibration
                         if ((m_serialPort != null) && (m_serialPort.IsOpen))
                         {
                             m_serialPort.DataReceived += new SerialDataReceivedEventHandler(Handle_Serial_Event_Data);
-                            temp_str = string.Format("Serial Comm port {0} correctly operating at {1} baud . . . Looking for AR1100 . . .", namee, baud_rate);
+                            temp_str = string.Format("Serial Comm port {0} correctly operating at {1} baud . . . Looking for AR1100 . . .", port_name, baud_rate);
                             Communications.display_status_string(Color.Blue, temp_str);
 
-                            if (check_if_ar1000_attached())
+                            if (check_if_ar1100_attached())
                             {
                                 temp_str = "";
                                 string AR1100_FWVersion = "";
@@ -714,14 +714,14 @@ namespace ARCalibration
 
                             else
                             {
-                                temp_str = string.Format("Did not find AR1100 on Comm port {0}.", namee);
+                                temp_str = string.Format("Did not find AR1100 on Comm port {0}.", port_name);
                                 Communications.display_status_string(Color.Blue, temp_str);
                             }
                         }
 
                         else
                         {
-                            temp_str = string.Format("Error opening com port {0} at {1} baud.", namee, baud_rate);
+                            temp_str = string.Format("Error opening com port {0} at {1} baud.", port_name, baud_rate);
                             Communications.display_error_string(temp_str);
 
                         }
@@ -979,7 +979,7 @@ namespace ARCalibration
         /// The result depends only on GetRamOffset; in USB mode the extra line is just a status
         /// message.
         /// </summary>
-        private bool check_if_ar1000_attached()
+        private bool check_if_ar1100_attached()
         {
             bool return_val = false;
             if(Communications.m_CommMode == Communications.COMM_MODE.USB)
@@ -1145,7 +1145,7 @@ namespace ARCalibration
         private void Transactions_Setup()
         {
             m_RTB_Temp.Font = new System.Drawing.Font("Lucida Console", 9, System.Drawing.FontStyle.Regular);
-            m_RT_middle_B_Temp.Font = new System.Drawing.Font("Lucida Console", 9, System.Drawing.FontStyle.Regular);
+            m_RTB_Middle_Temp.Font = new System.Drawing.Font("Lucida Console", 9, System.Drawing.FontStyle.Regular);
         }
 
         /// <summary>
@@ -1163,7 +1163,7 @@ namespace ARCalibration
             }
 
             // Lock this out so updates don't come in at different times stomping on each other
-            System.Threading.Monitor.Enter(priv_RichTextBox_lock_1);
+            System.Threading.Monitor.Enter(m_RichTextBox_lock);
 
             // Monitor is re-entrant, and Exit in the finally block releases the lock even when the
             // RTF copy throws and the catch swallows the exception.
@@ -1173,7 +1173,7 @@ namespace ARCalibration
                 {
                     m_line_number++;
                     // The new text is coloured in m_RTB_Temp and copied in as RTF through
-                    // m_RT_middle_B_Temp, which keeps the colour. SelectedRtf replaces the current
+                    // m_RTB_Middle_Temp, which keeps the colour. SelectedRtf replaces the current
                     // selection, so the insert goes wherever the selection is.
                     m_RTB_Temp.Text = "";
                     if(p_add_leading_cr)
@@ -1201,9 +1201,9 @@ namespace ARCalibration
                         richTextBox_Transactions.SelectionStart = this.richTextBox_Transactions.SelectionLength;
                     }
 
-                    m_RT_middle_B_Temp.SelectedRtf = m_RTB_Temp.SelectedRtf;
-                    m_RT_middle_B_Temp.SelectAll();
-                    this.richTextBox_Transactions.SelectedRtf = m_RT_middle_B_Temp.SelectedRtf;
+                    m_RTB_Middle_Temp.SelectedRtf = m_RTB_Temp.SelectedRtf;
+                    m_RTB_Middle_Temp.SelectAll();
+                    this.richTextBox_Transactions.SelectedRtf = m_RTB_Middle_Temp.SelectedRtf;
 
                     // Keeps the newest line in view.
                     SendMessage(this.richTextBox_Transactions.Handle, WM_VSCROLL, SB_BOTTOM, 0);
@@ -1215,7 +1215,7 @@ namespace ARCalibration
 
             finally
             {
-                System.Threading.Monitor.Exit(priv_RichTextBox_lock_1);
+                System.Threading.Monitor.Exit(m_RichTextBox_lock);
             }
         }
 

@@ -225,13 +225,13 @@ namespace Tests
                 Form1 form = CalibrateFrom(Start());
                 Assert.True(WaitFor(form, "Calibration touch 1 received.", 30), Transcript(form));
 
-                form.OnKeyPress(form, new KeyEventArgs(Keys.Escape));
+                form.Form1_KeyUp(form, new KeyEventArgs(Keys.Escape));
                 Assert.True(WaitFor(form, "Calibration successfully aborted.", 20), Transcript(form));
                 AssertInOrder(Transcript(form), "Calibration touch 1 received.", "Calibration mode successfully exited.",
                     "Ar1100 returned to Mouse mode.", "Calibration successfully aborted.");
 
                 // A second Esc after the abort changes nothing, and no further touch is counted.
-                form.OnKeyPress(form, new KeyEventArgs(Keys.Escape));
+                form.Form1_KeyUp(form, new KeyEventArgs(Keys.Escape));
                 PumpUntil(() => false, 2);
                 Assert.False(Find<Panel>(form, "panel_Pics").Visible);
                 Assert.Equal(FormBorderStyle.FixedDialog, form.FormBorderStyle);
